@@ -12,7 +12,7 @@ namespace TokenPirata;
 /// </summary>
 internal static class TokenArt
 {
-    private static readonly Color Gold = new Color(1.00f, 0.74f, 0.18f);
+    internal static readonly Color Gold = new Color(1.00f, 0.74f, 0.18f);
     private const int TextureSize = 4;
     private const int CrossSides = 12;
     /// <summary>

@@ -11,7 +11,6 @@ internal class TokenHud : MonoBehaviour
     private const string Message = "YOU FOUND PIRATE SHOP ACCESS";
     private const float Duration = 4f;      // segundos en pantalla
     private const int SampleRate = 44100;
-    private static readonly Color Gold = new Color(1.00f, 0.74f, 0.18f);
 
     private static TokenHud _instance;
 
@@ -59,7 +58,7 @@ internal class TokenHud : MonoBehaviour
             fontSize = (int)(width / Message.Length * 1.6f),
             alignment = TextAnchor.MiddleCenter,
         };
-        style.normal.textColor = Gold;
+        style.normal.textColor = TokenArt.Gold;
         GUI.Label(new Rect((Screen.width - width) / 2f, Screen.height * 0.1f, width, height), Message, style);
     }
 

@@ -60,10 +60,14 @@ public class ValuableVolume : MonoBehaviour
     public Type VolumeType;
 
     // The box is the volume's transform: a unit cube, scaled and turned with it.
-    public Collider[] OverlapBoxCheck(LayerMask mask) => FindObjectsByType<Collider>(FindObjectsSortMode.None)
-        .Where(c => (mask & (1 << c.gameObject.layer)) != 0)
-        .Where(c => new[] { 0, 1, 2 }.All(i => Math.Abs(transform.worldToLocalMatrix.MultiplyPoint3x4(c.transform.position)[i]) <= 0.5f))
-        .ToArray();
+    public Collider[] OverlapBoxCheck(LayerMask mask)
+    {
+        var toBox = transform.worldToLocalMatrix;
+        return FindObjectsByType<Collider>(FindObjectsSortMode.None)
+            .Where(c => (mask & (1 << c.gameObject.layer)) != 0)
+            .Where(c => toBox.MultiplyPoint3x4(c.transform.position) is var p && Math.Abs(p.x) <= 0.5f && Math.Abs(p.y) <= 0.5f && Math.Abs(p.z) <= 0.5f)
+            .ToArray();
+    }
 }
 
 public class ValuableObject : MonoBehaviour
