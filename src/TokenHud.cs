@@ -65,17 +65,17 @@ internal class TokenHud : MonoBehaviour
     // Dos notas cortas (mi y la) de 0.25 s que se apagan poco a poco.
     private static AudioClip BuildChime()
     {
-        int samples = SampleRate / 2;
-        var data = new float[samples];
-        for (int i = 0; i < samples; i++)
+        int note = SampleRate / 4;
+        var data = new float[note * 2];
+        for (int i = 0; i < data.Length; i++)
         {
             float t = (float)i / SampleRate;
-            float frequency = i < samples / 2 ? 659.25f : 880f;
-            float fade = 1f - (i % (samples / 2)) / (samples / 2f);
+            float frequency = i < note ? 659.25f : 880f;
+            float fade = 1f - (float)(i % note) / note;
             data[i] = Mathf.Sin(2f * Mathf.PI * frequency * t) * fade * 0.5f;
         }
 
-        var clip = AudioClip.Create("Token Pirata Aviso", samples, 1, SampleRate, false);
+        var clip = AudioClip.Create("Token Pirata Aviso", data.Length, 1, SampleRate, false);
         clip.SetData(data, 0);
         return clip;
     }
