@@ -149,7 +149,7 @@ public class Plugin : BaseUnityPlugin
         if (preferred != null)
             return preferred;
 
-        Log.LogWarning("No se encontro \"Valuables/01 Tiny/Valuable Desert Golden Coin\". Buscando otra plantilla.");
+        Log.LogWarning($"No se encontro \"{TemplatePath}\". Buscando otra plantilla.");
 
         // Cualquier otro objeto de valor tiny del juego que no sea de red.
         foreach (string candidate in RunManager.instance.levels
