@@ -56,8 +56,7 @@ namespace UnityEngine
         {
             deltaTime = seconds;
             time += seconds;
-            var live = GameObject.Scene.Where(g => g.activeInHierarchy)
-                .SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.enabled).ToList();
+            var live = Object.FindObjectsByType<MonoBehaviour>(FindObjectsSortMode.None).Where(b => b.enabled).ToList();
             foreach (var behaviour in live.Where(b => !b.started))
             {
                 behaviour.started = true;
